@@ -6,8 +6,8 @@
 using System;
 using System.Runtime.InteropServices;
 
-IntPtr output = Marshal.AllocHGlobal(65536);
-IntPtr errorOutput = Marshal.AllocHGlobal(65536);
+IntPtr output = Marshal.StringToHGlobalUni(new string(' ', 32000));
+IntPtr errorOutput = Marshal.StringToHGlobalUni(new string(' ', 32000));
 int result;
 if (args.Length == 3 && args[1] == "--json")
 {

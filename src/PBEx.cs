@@ -15,6 +15,7 @@ class PBEx
     /// <param name="ArraySize">Number of elements in array</param>
     /// <param name="Output">Pointer to string buffer that will receive return text</param>
     /// <param name="ErrorOutput">Pointer to string buffer that will receive exception message (if an exception occurs)</param>
+    /// <remarks>Output and ErrorOutput get at most as many characters as they held (Space(n))</remarks>
     /// <returns>Must be declared in PowerBuilder as int type</returns>
     public static int SendNetworkFormFields([MarshalAs(UnmanagedType.LPWStr)] string URL, IntPtr Array, int ArraySize, IntPtr Output, IntPtr ErrorOutput)
     {
@@ -41,14 +42,14 @@ class PBEx
             string returnText = Encoding.UTF8.GetString(response);
 
             byte[] outputBytes = Encoding.Unicode.GetBytes(returnText + "\0");
-            Marshal.Copy(outputBytes, 0, Output, outputBytes.Length);
+            Marshal.Copy(outputBytes, 0, Output, Math.Min(outputBytes.Length, Marshal.PtrToStringUni(Output).Length * 2));
             
             return 1;
         }
         catch (System.Exception ex)
         {
             byte[] exceptionBytes = Encoding.Unicode.GetBytes(ex.Message + "\0");
-            Marshal.Copy(exceptionBytes, 0, ErrorOutput, exceptionBytes.Length);
+            Marshal.Copy(exceptionBytes, 0, ErrorOutput, Math.Min(exceptionBytes.Length, Marshal.PtrToStringUni(ErrorOutput).Length * 2));
 
             return 0;
         }
@@ -61,6 +62,7 @@ class PBEx
     /// <param name="JSON">JSON sent to the API (just one record)</param>
     /// <param name="Output">Pointer to string buffer that will receive return text in JSON format</param>
     /// <param name="ErrorOutput">Pointer to string buffer that will receive exception message (if an exception occurs)</param>
+    /// <remarks>Output and ErrorOutput get at most as many characters as they held (Space(n))</remarks>
     /// <returns>Must be declared in PowerBuilder as int type</returns>
     public static int SendNetworkJSON([MarshalAs(UnmanagedType.LPWStr)] string URL, [MarshalAs(UnmanagedType.LPWStr)] string JSON, IntPtr Output, IntPtr ErrorOutput)
     {
@@ -80,7 +82,7 @@ class PBEx
             using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
                 byte[] outputBytes = Encoding.Unicode.GetBytes(streamReader.ReadToEnd() + "\0");
-                Marshal.Copy(outputBytes, 0, Output, outputBytes.Length);
+                Marshal.Copy(outputBytes, 0, Output, Math.Min(outputBytes.Length, Marshal.PtrToStringUni(Output).Length * 2));
             }
 
             return 1;
@@ -88,7 +90,7 @@ class PBEx
         catch (Exception ex)
         {
             byte[] exceptionBytes = Encoding.Unicode.GetBytes(ex.Message + "\0");
-            Marshal.Copy(exceptionBytes, 0, ErrorOutput, exceptionBytes.Length);
+            Marshal.Copy(exceptionBytes, 0, ErrorOutput, Math.Min(exceptionBytes.Length, Marshal.PtrToStringUni(ErrorOutput).Length * 2));
 
             return 0;
         }

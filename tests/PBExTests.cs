@@ -13,8 +13,8 @@ public class PBExTests
     {
         using (HttpListener listener = Echo(out string url))
         {
-            Assert.Equal(1, SendForm(url, new string[] { "name", "Ann Lee", "city", "Zürich" }, out string output, out string error));
-            Assert.Equal("application/x-www-form-urlencoded\nname=Ann+Lee&city=Z%c3%bcrich", output);
+            Assert.Equal(1, SendForm(url, new string[] { "name", "Ann Lee", "city", "Zürich", "note", "x" }, out string output, out string error));
+            Assert.Equal("application/x-www-form-urlencoded\nname=Ann+Lee&city=Z%c3%bcrich&", output);
         }
     }
 
@@ -23,8 +23,9 @@ public class PBExTests
     {
         using (HttpListener listener = Echo(out string url))
         {
-            Assert.Equal(1, Call((o, e) => PBEx.SendNetworkJSON(url, "{\"name\":\"Zoë\"}", o, e), out string output, out string error));
-            Assert.Equal("application/json\n{\"name\":\"Zoë\"}", output);
+            string json = "{\"name\":\"Zoë\",\"note\":\"" + new string('x', 99) + "\"}";
+            Assert.Equal(1, Call((o, e) => PBEx.SendNetworkJSON(url, json, o, e), out string output, out string error));
+            Assert.Equal("application/json\n" + json.Substring(0, 47), output);
         }
     }
 
@@ -34,9 +35,9 @@ public class PBExTests
         foreach (string url in new string[] { "", "http://127.0.0.1:" + FreePort() + "/" })
         {
             Assert.Equal(0, SendForm(url, new string[] { "a", "b" }, out string output, out string error));
-            Assert.NotEqual("", error);
+            Assert.Equal(16, error.Length);
             Assert.Equal(0, Call((o, e) => PBEx.SendNetworkJSON(url, "{}", o, e), out output, out error));
-            Assert.NotEqual("", error);
+            Assert.Equal(16, error.Length);
         }
     }
 
@@ -54,8 +55,9 @@ public class PBExTests
     {
         IntPtr outputBuffer = Marshal.AllocHGlobal(4096);
         IntPtr errorBuffer = Marshal.AllocHGlobal(4096);
-        Marshal.WriteInt16(outputBuffer, 0);
-        Marshal.WriteInt16(errorBuffer, 0);
+        // Space(64) and Space(16), as PowerBuilder passes them; an overrun shows as longer text
+        Marshal.Copy((new string(' ', 64) + "\0").ToCharArray(), 0, outputBuffer, 65);
+        Marshal.Copy((new string(' ', 16) + "\0").ToCharArray(), 0, errorBuffer, 17);
         int result = send(outputBuffer, errorBuffer);
         output = Marshal.PtrToStringUni(outputBuffer);
         error = Marshal.PtrToStringUni(errorBuffer);
