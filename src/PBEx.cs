@@ -46,7 +46,7 @@ class PBEx
             
             return 1;
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             byte[] exceptionBytes = Encoding.Unicode.GetBytes(ex.Message + "\0");
             Marshal.Copy(exceptionBytes, 0, ErrorOutput, Math.Min(exceptionBytes.Length, Marshal.PtrToStringUni(ErrorOutput).Length * 2));
