@@ -25,7 +25,7 @@ public class PBExTests
         {
             string json = "{\"name\":\"Zoë\",\"note\":\"" + new string('x', 99) + "\"}";
             Assert.Equal(1, Call((o, e) => PBEx.SendNetworkJSON(url, json, o, e), out string output, out string error));
-            Assert.Equal("application/json\n" + json.Substring(0, 47), output);
+            Assert.Equal(("application/json\n" + json).Substring(0, 64), output);
         }
     }
 
